@@ -1,0 +1,9 @@
+namespace TorroVo.MediaRelay
+{
+    enum MediaRelayCallDirection
+    {
+        LyncToProxy = 0,
+        ProxyToLync,
+    }
+
+}

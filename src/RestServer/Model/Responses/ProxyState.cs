@@ -1,0 +1,9 @@
+namespace TorroVo.RestServer.Model.Responses
+{
+    public enum ProxyState
+    {
+        Unknown,
+        Up,
+        Down,
+    }
+}
