@@ -79,8 +79,9 @@ namespace TorroVo
 			else
 			{
 				// Not interactive means the service control manager started the process;
-				// ServiceBase.Run blocks until the service stops.
-				if (!Environment.UserInteractive)
+				// ServiceBase.Run blocks until the service stops. Mono is never interactive, and
+				// mono-service runs this assembly outside the default application domain.
+				if (!Environment.UserInteractive && (Type.GetType("Mono.Runtime") == null || !AppDomain.CurrentDomain.IsDefaultAppDomain()))
 				{
 					ServiceBase.Run(new ServiceBase[] { new TorroVoService() });
 				}
@@ -120,6 +121,87 @@ namespace TorroVo
 			Console.WriteLine("\r\nRuns as console application if no argument is specified.\r\n");
 			// Exit ends the process, so the break after each call in Main is never reached.
 			Environment.Exit(exitCode);
+		}
+	}
+
+	/// <summary>
+	/// Starts the connector's parts in the order they depend on each other and stops them in reverse.
+	/// </summary>
+	public class Application
+	{
+		static readonly Logger log = LogManager.GetCurrentClassLogger();
+
+		private RestServer.Mapping _mapping;
+		private RestServer.RestServer _restServer;
+
+		internal License.LicenseManager LicenseManager { get; private set; }
+		internal Users.LyncUsersFileMonitor LyncUsersFileMonitor { get; private set; }
+		internal ProxyPlatform.ProxyPlatform ProxyPlatform { get; private set; }
+		internal LyncPlatform.LyncPlatform LyncPlatform { get; private set; }
+
+		public void Start(string[] args)
+		{
+			try
+			{
+				log.Info("Starting application");
+				Util.NlogUtils.InitSyslogTarget();
+
+				LicenseManager = new License.LicenseManager();
+				LicenseManager.Start();
+
+				LyncUsersFileMonitor = new Users.LyncUsersFileMonitor(Config.AppConfig.Instance.SystemConfig.usersFileName);
+				LicenseManager.LicenseChanged += LyncUsersFileMonitor.LicenseManagerLicenseChanged;
+
+				// Each platform reads the other through this object when it starts.
+				ProxyPlatform = new ProxyPlatform.ProxyPlatform(this);
+				LyncPlatform = new LyncPlatform.LyncPlatform(this);
+
+				_mapping = new RestServer.Mapping();
+				_mapping.StartAsync().GetAwaiter().GetResult();
+
+				log.Info("Starting proxy platform");
+				ProxyPlatform.StartAsync().GetAwaiter().GetResult();
+				log.Info("Starting Lync platform");
+				LyncPlatform.StartAsync().GetAwaiter().GetResult();
+
+				// Adds every user in the file through the events LyncPlatform has subscribed.
+				log.Info("Starting users file monitor");
+				LyncUsersFileMonitor.Start();
+
+				_restServer = new RestServer.RestServer(this);
+				_restServer.StartAsync().GetAwaiter().GetResult();
+				log.Info("Application started");
+			}
+			catch (Exception ex)
+			{
+				log.Fatal(ex, "Application start failed");
+				throw;
+			}
+		}
+
+		public void Stop()
+		{
+			log.Info("Stopping application");
+			StopStep("REST server", () => _restServer?.StopAsync().GetAwaiter().GetResult());
+			StopStep("users file monitor", () => LyncUsersFileMonitor?.Stop());
+			StopStep("Lync platform", () => LyncPlatform?.StopAsync().GetAwaiter().GetResult());
+			StopStep("proxy platform", () => ProxyPlatform?.StopAsync().GetAwaiter().GetResult());
+			StopStep("mapping", () => _mapping?.StopAsync().GetAwaiter().GetResult());
+			StopStep("license manager", () => LicenseManager?.Stop());
+			log.Info("Application stopped");
+		}
+
+		private static void StopStep(string name, Action stop)
+		{
+			try
+			{
+				log.Info("Stopping " + name);
+				stop();
+			}
+			catch (Exception ex)
+			{
+				log.Warn(ex, "Failed to stop " + name);
+			}
 		}
 	}
 

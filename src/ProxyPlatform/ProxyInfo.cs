@@ -3,6 +3,7 @@ namespace TorroVo.ProxyPlatform
     using System;
     using Microsoft.Rtc.Signaling;
     using RestServer.Model.Responses;
+    using WorkerRoles;
 
     /// <summary>
     /// Tracks proxy state

@@ -12,7 +12,6 @@ using FluentValidation;
 using Microsoft.Rtc.Collaboration;
 using NLog;
 using TorroVo.Config;
-using TorroVo.Lync;
 using TorroVo.LyncPlatform;
 using TorroVo.RestServer.Model.Requests;
 using TorroVo.RestServer.Model.Requests.Validators;

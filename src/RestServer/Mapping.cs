@@ -10,7 +10,7 @@ using TorroVo.Mwi;
 using TorroVo.ProxyPlatform;
 using TorroVo.License;
 using TorroVo.Users;
-using TorroVo.HA;
+using HA;
 
 namespace TorroVo.RestServer
 {

@@ -79,7 +79,7 @@ namespace TorroVo.Users
                     csv.Configuration.TrimOptions = TrimOptions.Trim | TrimOptions.InsideQuotes;
                     csv.Configuration.PrepareHeaderForMatch = (string header) => header.ToLowerInvariant();
 
-                    csv.Configuration.MissingFieldFound = (string[] headerNames, int index, IReadingContext context) =>
+                    csv.Configuration.MissingFieldFound = (string[] headerNames, int index, ReadingContext context) =>
                     {
                         if (headerNames != null)
                         {

@@ -101,7 +101,7 @@ namespace TorroVo.Users
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void LicenseManagerLicenseChanged(object sender, EventArgs e)
+        internal void LicenseManagerLicenseChanged(object sender, EventArgs e)
         {
             log.Warn("License changed. Restarting all users");
             try

@@ -6,7 +6,6 @@ using System.Web.Http;
 using Newtonsoft.Json;
 using TorroVo.Config;
 using TorroVo.LyncPlatform;
-using TorroVo.LyncPlatform.LyncUsersDict;
 using TorroVo.Util;
 
 namespace TorroVo.RestServer.Controllers

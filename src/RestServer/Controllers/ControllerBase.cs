@@ -1,3 +1,4 @@
+using System.Net.Http;
 using System.Web.Http;
 using Microsoft.Rtc.Signaling;
 

@@ -6,7 +6,6 @@ using AutoMapper;
 using TorroVo.Config;
 using TorroVo.License;
 using TorroVo.LyncPlatform;
-using TorroVo.LyncPlatform.LyncUsersDict;
 using TorroVo.Mwi;
 using TorroVo.RestServer.Model.Requests;
 using TorroVo.RestServer.Model.Responses;
