@@ -99,7 +99,9 @@ namespace TorroVo.Config
         {
             try
             {
-                _configuration.Save(ConfigurationSaveMode.Minimal);
+                // Modified, not Minimal: under Mono a Minimal save leaves a value that was set back
+                // to its default unchanged in the file.
+                _configuration.Save(ConfigurationSaveMode.Modified);
                 log.Info("Saving new configuration settings");
 
                 Refresh();
