@@ -55,7 +55,7 @@ namespace TorroVo.WindowsService
 
 			// Must request additonal time from service manager, else we will time out
 			int requestTime = ((int)estimatedTime.TotalMilliseconds) + extraTolerance;
-			RequestAdditionalTime(requestTime);
+			RequestTime(requestTime);
 			log.Info("Service requested initial time of {0} ms", requestTime);
 
 			// Use platform start/stop in background task
@@ -74,7 +74,7 @@ namespace TorroVo.WindowsService
 						throw new System.TimeoutException(String.Format("Service start/stop timeout after '{0}'. Aborting...", elapsed));
 
 					requestTime = extraTimeIncrement + extraTolerance;
-					RequestAdditionalTime(requestTime);
+					RequestTime(requestTime);
 					log.Info("Service start/stop not completed yet after '{0}'. Requested additional {1} ms", elapsed, requestTime);
 
 				} while (!backgTask.Wait(extraTimeIncrement));
@@ -96,6 +96,20 @@ namespace TorroVo.WindowsService
 				string s = "Unexpected Service start / stop error";
 				log.Fatal(s);
 				throw new TaskCanceledException(s);
+			}
+		}
+
+		/// <summary>
+		/// mono-service has no service control manager to ask for time, and throws.
+		/// </summary>
+		private void RequestTime(int milliseconds)
+		{
+			try
+			{
+				RequestAdditionalTime(milliseconds);
+			}
+			catch (NotImplementedException)
+			{
 			}
 		}
 
