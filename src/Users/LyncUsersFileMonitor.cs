@@ -379,9 +379,9 @@ namespace TorroVo.Users
             var tempFile = localUserFile + String.Format(".tmp-'{0}'", DateTime.Now.Ticks);
             LyncUsersCsvHelper.WriteFile(tempFile, users);
 
-            // Now copy the temp file to the users file. This may trigger
-            // a file changed event.
-            File.Copy(tempFile, localUserFile, overwrite: true);
+            // Now copy the temp file to the users file. This triggers file changed events; the
+            // copy is written, not File.Copy, whose data write is not reported on every system.
+            File.WriteAllBytes(localUserFile, File.ReadAllBytes(tempFile));
 
             // Delete the temp file
             File.Delete(tempFile);

@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using TorroVo.LyncPlatform;
+using Xunit;
+using static TorroVo.Tests.AppFixture;
+
+namespace TorroVo.Tests
+{
+    /// <summary>
+    /// The admin REST API of the started Application, over HTTP on loopback.
+    /// </summary>
+    [Collection("App")]
+    public class RestApiTests
+    {
+        private readonly AppFixture _app;
+
+        public RestApiTests(AppFixture app)
+        {
+            _app = app;
+        }
+
+        private JObject GetObject(string path) => JObject.Parse(_app.Get(path));
+
+        [Fact]
+        public void AppConfigValueIsSavedReadBackAndRestored()
+        {
+            Assert.Equal("*789", (string)GetObject("appConfig")["testCallNumber"]);
+
+            Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, "appConfig/setVal?name=testCallNumber&value=*790").Status);
+            Assert.Equal("*790", (string)GetObject("appConfig")["testCallNumber"]);
+            Assert.Contains("testCallNumber=\"*790\"", File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile));
+
+            Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, "appConfig/restoreDefaults").Status);
+            Assert.Equal("*789", (string)GetObject("appConfig")["testCallNumber"]);
+        }
+
+        [Fact]
+        public void AppConfigRefusesUnknownAndInvalidValues()
+        {
+            Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Post, "appConfig/setVal?name=noSuchSetting&value=1").Status);
+            Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Post, "appConfig/setVal?name=proxyCheckSeconds&value=-5").Status);
+            Assert.Equal(60, (int)GetObject("appConfig")["proxyCheckSeconds"]);
+        }
+
+        [Fact]
+        public void LicenseIsTheTrialAndRefusesAMadeUpKey()
+        {
+            var usage = GetObject("license/usage");
+            Assert.True((bool)usage["IsTrialLicense"]);
+            Assert.Equal(3, (int)usage["MaxLicensedUsers"]);
+            Assert.Equal(2, (int)usage["CurrentLicensedUsers"]);
+
+            Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Post, "license", "\"made.up.key\"").Status);
+            Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Get, "license").Status);
+            Assert.True((bool)GetObject("license/usage")["IsTrialLicense"]);
+        }
+
+        [Fact]
+        public void UsersAreListedAndLookedUp()
+        {
+            var users = JArray.Parse(_app.Get("users"));
+            Assert.Equal(new[] { Alice, Bob }, users.Select(u => (string)u["SipUri"]).OrderBy(u => u));
+            Assert.All(users, u => Assert.Equal("Established", (string)u["State"]));
+            Assert.Equal("2", _app.Get("users/count"));
+            Assert.Equal(Path.GetFullPath(Config.AppConfig.Instance.SystemConfig.usersFileName), (string)JToken.Parse(_app.Get("users/usersFileName")));
+
+            var alice = GetObject("users/" + Alice);
+            Assert.Equal("4001", (string)alice["RawExtension"]);
+            Assert.Equal(5061, (int)alice["RegisterPort"]);
+            Assert.Equal(HttpStatusCode.NotFound, _app.Send(HttpMethod.Get, "users/sip:nobody@example.com").Status);
+            Assert.Equal(HttpStatusCode.BadRequest, _app.Send(HttpMethod.Get, "users/nobody").Status);
+        }
+
+        [Fact]
+        public void UsersAddedModifiedAndDeletedChangeTheFileAndTheEndpoints()
+        {
+            const string carol = "sip:carol@example.com";
+            Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, "users", $"[{{\"SipUri\":\"{carol}\",\"Extension\":\"4003\"}}]").Status);
+            Eventually(() => _app.EstablishedUsers().Contains(carol), "carol established");
+            Assert.Contains(carol, File.ReadAllText(UsersFile));
+            Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Post, "users", $"[{{\"SipUri\":\"{carol}\"}}]").Status);
+
+            Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Put, "users", $"[{{\"SipUri\":\"{carol}\",\"Extension\":\"4013\"}}]").Status);
+            Eventually(() => _app.Send(HttpMethod.Get, "users/" + carol).Body.Contains("\"RawExtension\":\"4013\""), "carol's new extension");
+
+            Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Delete, "users", $"[\"{carol}\"]").Status);
+            Eventually(() => _app.Get("users/count") == "2", "carol removed");
+            Assert.DoesNotContain(carol, File.ReadAllText(UsersFile));
+        }
+
+        [Fact]
+        public void MwiCountersAndUserStateAreShown()
+        {
+            Assert.NotNull(GetObject("mwi/counters")["ProxySubscribeReceived"]);
+            Assert.NotNull(GetObject("mwi/" + Bob)["UserMwiCounters"]);
+            Assert.Equal(HttpStatusCode.NotFound, _app.Send(HttpMethod.Get, "mwi/sip:nobody@example.com").Status);
+        }
+
+        [Fact]
+        public void OutboundProxiesShowTheConfiguredPrimary()
+        {
+            var config = GetObject("outboundProxies/config");
+            Assert.Equal("localhost", (string)config["PrimaryProxyHost"]);
+            Assert.Equal(5060, (int)config["PrimaryProxyPort"]);
+            var current = GetObject("outboundProxies/current");
+            Assert.Equal("localhost", (string)current["ProxyHost"]);
+            Assert.True((bool)current["IsPrimary"]);
+            Assert.Single(JArray.Parse(_app.Get("outboundProxies/details")));
+
+        }
+
+        [Fact]
+        public void VersionNamesTheProgramAndTheUcmaStandIn()
+        {
+            var version = GetObject("sysInfo/version");
+            Assert.Equal(typeof(Application).Assembly.GetName().Version.ToString(), (string)version["ApplicationVersion"]);
+            Assert.Equal("5.0.0-standin", (string)version["UcmaVersion"]);
+        }
+
+        [Fact]
+        public void HaIsInactiveWithALocalUsersFile()
+        {
+            Assert.False((bool)GetObject("ha/status")["IsActive"]);
+            Assert.Equal(HttpStatusCode.NotImplemented, _app.Send(HttpMethod.Get, "ha/usersOwner").Status);
+        }
+
+        [Fact]
+        public void UsersBeyondTheTrialLicenseAreRefusedUntilOneIsRemoved()
+        {
+            const string carol = "sip:carol@example.com", dave = "sip:dave@example.com";
+            try
+            {
+                WriteUsers(Alice + ",4001", Bob + ",4002", carol + ",4003", dave + ",4004");
+                Eventually(() => _app.EstablishedUsers().Length == 3, "three users established");
+                var usage = GetObject("license/usage");
+                Assert.Equal(3, (int)usage["CurrentLicensedUsers"]);
+                var third = _app.EstablishedUsers().Single(u => u == carol || u == dave);
+                var refused = third == carol ? dave : carol;
+                Assert.False(_app.App.LyncPlatform.LyncUsersDict.TryGetUser(refused, out _));
+
+                _app.App.LyncPlatform.LyncUsersDict.TryGetUser(third, out LyncUserBase thirdUser);
+                WriteUsers(Alice + ",4001", Bob + ",4002", refused + ",4004");
+                Eventually(() => !_app.App.LyncPlatform.LyncUsersDict.TryGetUser(third, out _), "the removed user dropped");
+                Eventually(() => ((LyncUser)thirdUser).UserEndpoint.State == Microsoft.Rtc.Collaboration.LocalEndpointState.Terminated, "its endpoint terminated");
+                Assert.Equal(2, (int)GetObject("license/usage")["CurrentLicensedUsers"]);
+            }
+            finally
+            {
+                WriteUsers(Alice + ",4001", Bob + ",4002");
+                Eventually(() => _app.Get("users/count") == "2" && _app.EstablishedUsers().Length == 2, "the two users back");
+            }
+        }
+    }
+}
