@@ -163,9 +163,9 @@ namespace Microsoft.Rtc.Internal.Signaling
             {
                 if (_state != IncomingSubscriptionSessionState.Incoming)
                     throw new InvalidOperationException("Session is " + _state);
-                Server.Answer(200, options?.Body, options?.Headers);
                 // A polling SUBSCRIBE ends with its answer.
                 SetState(Server.IsPolling ? IncomingSubscriptionSessionState.Terminated : IncomingSubscriptionSessionState.Established);
+                Server.Answer(200, options?.Body, options?.Headers);
             }, userCallback, state);
         }
 

@@ -44,9 +44,17 @@ namespace TorroVo.Tests
             return App.LyncPlatform.LyncUsersDict.GetAllUsers().OfType<LyncUser>().Where(u => u.State == "Established").Select(u => u.SipUri).ToArray();
         }
 
+        /// <summary>
+        /// Rewrites the users file in one write, without truncating it first, so that the program's
+        /// file monitor never reads it empty; blank lines pad a shorter content.
+        /// </summary>
         public static void WriteUsers(params string[] lines)
         {
-            File.WriteAllText(UsersFile, "SipUri,Extension\n" + string.Join("\n", lines) + "\n");
+            using (var file = new FileStream(UsersFile, FileMode.OpenOrCreate))
+            {
+                var content = Encoding.ASCII.GetBytes(("SipUri,Extension\n" + string.Join("\n", lines) + "\n").PadRight((int)file.Length, '\n'));
+                file.Write(content, 0, content.Length);
+            }
         }
 
         public static void Eventually(Func<bool> condition, string what = "condition", int timeoutMs = 10000)

@@ -136,8 +136,7 @@ namespace TorroVo.Tests
             {
                 WriteUsers(Alice + ",4001", Bob + ",4002", carol + ",4003", dave + ",4004");
                 Eventually(() => _app.EstablishedUsers().Length == 3, "three users established");
-                var usage = GetObject("license/usage");
-                Assert.Equal(3, (int)usage["CurrentLicensedUsers"]);
+                Assert.Equal(3, (int)GetObject("license/usage")["CurrentLicensedUsers"]);
                 var third = _app.EstablishedUsers().Single(u => u == carol || u == dave);
                 var refused = third == carol ? dave : carol;
                 Assert.False(_app.App.LyncPlatform.LyncUsersDict.TryGetUser(refused, out _));

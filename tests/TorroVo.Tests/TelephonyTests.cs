@@ -164,8 +164,9 @@ namespace TorroVo.Tests
             var body = $"Messages-Waiting: yes\r\nMessage-Account: sip:4001@{ProxyHost}\r\nVoice-Message: 2/5 (0/0)\r\n\r\n";
             Eventually(() => subscription.Notifications.Contains(body), "the in-dialog NOTIFY");
 
+            int notified = subscription.Notifications.Length;
             subscription.Refresh();
-            Eventually(() => subscription.Responses.Length == 2 && subscription.Notifications.Length == 2, "the refresh answered and notified");
+            Eventually(() => subscription.Responses.Length == 2 && subscription.Notifications.Length > notified, "the refresh answered and notified");
 
             var polling = ServerPart.DeliverSubscribe($"sip:4001@{ProxyHost}", "sip:proxy@proxy.local", true);
             Eventually(() => polling.Responses.Length == 1, "the polling SUBSCRIBE answered");
