@@ -124,6 +124,10 @@ namespace TorroVo.Users
                 return;
             }
 
+            // Events come on several threads at once: one at a time, the last parse is of the file
+            // as last written.
+            lock (_syncRoot)
+            {
             var lastWriteTime = File.GetLastWriteTime(e.FullPath);
             
             //Some text editors will cause multiple file changed events when saving
@@ -152,6 +156,7 @@ namespace TorroVo.Users
                 default:
                     log.Warn(String.Format("Got '{0}' unexpected {1} event", e.FullPath, e.ChangeType));
                     break;
+            }
             }
         }
 
