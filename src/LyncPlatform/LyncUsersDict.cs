@@ -43,13 +43,12 @@ namespace TorroVo.LyncPlatform
                 {
                     List<string> l = new List<string>(lyncUserBase.UserFileEntry.AllExtensions);
                     l.Add(lyncUserBase.SipUri);
-                    _multiKeyDict.TryAddValue(l, lyncUserBase);
+                    return _multiKeyDict.TryAddValue(l, lyncUserBase);
                 }
                 else
                 {
-                    _multiKeyDict.TryAddValue(lyncUserBase.SipUri, lyncUserBase);
+                    return _multiKeyDict.TryAddValue(lyncUserBase.SipUri, lyncUserBase);
                 }
-                return true;
             }
             catch (ArgumentException)
             {

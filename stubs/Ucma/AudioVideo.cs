@@ -136,8 +136,8 @@ namespace Microsoft.Rtc.Collaboration.AudioVideo
             {
                 if (State != CallState.Incoming)
                     throw new InvalidOperationException("Call is " + State);
-                ConnectMedia();
                 Peer.RaiseProvisionalResponse(true, new SipResponseData(183, "Session Progress"));
+                ConnectMedia();
             }, userCallback, state);
         }
 

@@ -129,6 +129,16 @@ namespace TorroVo.Tests
         }
 
         [Fact]
+        public void LicenseChangeRestartsEveryUser()
+        {
+            _app.App.LyncPlatform.LyncUsersDict.TryGetUser(Alice, out LyncUserBase before);
+            _app.App.LicenseManager.Update();
+            Eventually(() => _app.App.LyncPlatform.LyncUsersDict.TryGetUser(Alice, out LyncUserBase after) && after != before
+                && _app.EstablishedUsers().Length == 2, "the users restarted");
+            Assert.Equal(2, (int)GetObject("license/usage")["CurrentLicensedUsers"]);
+        }
+
+        [Fact]
         public void UsersBeyondTheTrialLicenseAreRefusedUntilOneIsRemoved()
         {
             const string carol = "sip:carol@example.com", dave = "sip:dave@example.com";

@@ -77,10 +77,40 @@ namespace TorroVo.Tests
             placed.Answer();
             Eventually(() => deposit.Call.State == CallState.Established, "the deposit call accepted");
 
-            // the access number, dialled by Alice, skips the PIN prompt
-            CallFromProxy("4001", "*151");
+            // a caller who is no user shows with the Lync domain
+            CallFromProxy("5551234", "*554002");
+            var domain = _app.App.LyncPlatform.TrustedApplicationEndpoint.DefaultDomain;
+            PlacedCall(_since, c => c.From == $"sip:5551234@{domain};user=phone" && c.To == Bob + ";opaque=app:voicemail");
+
+            // the access number, dialled by Alice from her phone number, skips the PIN prompt
+            ServerPart.DeliverCall("tel:4001", $"sip:*151@{ProxyHost};user=phone", "Proxy", "Alice");
             var access = PlacedCall(_since, c => c.From == Alice && c.To == Alice + ";opaque=app:voicemail");
             Assert.Contains(access.Headers, h => h.Name == "Ms-Exchange-Command" && h.GetValue() == "skip-pin");
+        }
+
+        [Fact]
+        public void CallsAndSubscribesOfUsersOwnedByAnHaPartnerAreRedirectedToIt()
+        {
+            const string erin = "sip:erin@example.com", partner = "sip:partner.example.com:5070;transport=tcp";
+            var dict = _app.App.LyncPlatform.LyncUsersDict;
+            var owner = new HA.HaEntry("partner", false, new Dictionary<string, object> { { "ProxyAddress", partner } });
+            Assert.True(dict.TryAddUser(new TorroVo.LyncPlatform.RemoteHaLyncUser(new TorroVo.Users.LyncUserFileEntry(erin, "4005"), owner)));
+            try
+            {
+                var call = CallFromProxy("4005", "*789");
+                Eventually(() => call.Rejection != null, "a final answer");
+                Assert.Equal(302, call.Rejection.ResponseCode);
+                Assert.Contains(call.Rejection.SignalingHeaders, h => h.Name == "Contact" && h.GetValue() == "<" + partner + ">");
+
+                var subscription = ServerPart.DeliverSubscribe($"sip:4005@{ProxyHost}", "sip:proxy@proxy.local", false);
+                Eventually(() => subscription.Responses.Length == 1, "the SUBSCRIBE answered");
+                Assert.Equal(303, subscription.Responses[0].ResponseCode);
+                Assert.Contains(subscription.Responses[0].Headers, h => h.Name == "Contact" && h.GetValue() == "<" + partner + ">");
+            }
+            finally
+            {
+                dict.TryRemoveUser(erin, out _);
+            }
         }
 
         [Fact]
@@ -173,6 +203,13 @@ namespace TorroVo.Tests
             Assert.Equal(body, polling.Responses[0].Body);
             Assert.Contains(polling.Responses[0].Headers, h => h.Name == "ms-piggyback-cseq");
             subscription.Terminate();
+        }
+
+        [Fact]
+        public void UnexpectedRequestsToTheProxyEndpointAreDeclined()
+        {
+            Assert.Equal(503, ServerPart.DeliverMessage(MessageType.Message, $"sip:4001@{ProxyHost}", "sip:proxy@proxy.local"));
+            Assert.Equal(200, ServerPart.DeliverMessage(MessageType.Notify, $"sip:4001@{ProxyHost}", "sip:proxy@proxy.local"));
         }
 
         [Fact]
