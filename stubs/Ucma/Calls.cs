@@ -34,9 +34,7 @@ namespace Microsoft.Rtc.Collaboration
 
     public enum MediaEncryption
     {
-        Unsupported,
         Supported,
-        Required,
     }
 
     public class MediaFlowStateChangedEventArgs : EventArgs

@@ -34,14 +34,12 @@ namespace Microsoft.Rtc.Collaboration
         public string UserAgent { get; }
         public string LocalhostName { get; }
         public int Port { get; }
-        public string Gruu { get; }
 
         public ServerPlatformSettings(string userAgent, string localhost, int port, string gruu)
         {
             UserAgent = userAgent;
             LocalhostName = localhost;
             Port = port;
-            Gruu = gruu;
         }
     }
 

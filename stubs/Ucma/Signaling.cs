@@ -72,11 +72,6 @@ namespace Microsoft.Rtc.Signaling
                 throw new ArgumentException("Invalid SIP URI '" + uri + "'", nameof(uri));
         }
 
-        public static SipUriParser Parse(string uri)
-        {
-            return new SipUriParser(uri);
-        }
-
         public static bool TryParse(string uri, out SipUriParser sipUriParser)
         {
             sipUriParser = new SipUriParser();
@@ -169,11 +164,6 @@ namespace Microsoft.Rtc.Signaling
         {
             return _value;
         }
-
-        public override string ToString()
-        {
-            return Name + ": " + _value;
-        }
     }
 
     public class RealTimeAddress
@@ -204,19 +194,16 @@ namespace Microsoft.Rtc.Signaling
     public enum MessageType
     {
         Message,
-        Info,
         Notify,
         Options,
     }
 
     public class ContentDescription
     {
-        public ContentType ContentType { get; }
         internal string Body { get; }
 
         public ContentDescription(ContentType contentType, string body)
         {
-            ContentType = contentType;
             Body = body;
         }
     }
@@ -442,7 +429,6 @@ namespace Microsoft.Rtc.Signaling
     public enum RegistrationState
     {
         Unregistered,
-        Registering,
         Registered,
     }
 

@@ -16,7 +16,6 @@ namespace Microsoft.Rtc.Internal.Signaling
     public enum ExtensionFeatureSupport
     {
         Disabled,
-        Supported,
         Required,
     }
 
