@@ -128,35 +128,35 @@ namespace TorroVo.Users
             // as last written.
             lock (_syncRoot)
             {
-            var lastWriteTime = File.GetLastWriteTime(e.FullPath);
+                var lastWriteTime = File.GetLastWriteTime(e.FullPath);
             
-            //Some text editors will cause multiple file changed events when saving
-            //Ignore subsequent file changed event if the last write time is the same
-            if (lastWriteTime == _lastWriteTime)
-                return;
+                //Some text editors will cause multiple file changed events when saving
+                //Ignore subsequent file changed event if the last write time is the same
+                if (lastWriteTime == _lastWriteTime)
+                    return;
 
-            _lastWriteTime = lastWriteTime;
+                _lastWriteTime = lastWriteTime;
 
-            switch (e.ChangeType)
-            {
-                case WatcherChangeTypes.Created:
-                    log.Warn(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
-                    ParseUsersFileAndRaiseEvents();
-                    break;
-                case WatcherChangeTypes.Deleted:
-                    log.Warn(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
-                    break;
-                case WatcherChangeTypes.Changed:
-                    log.Info(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
-                    ParseUsersFileAndRaiseEvents();
-                    break;
-                case WatcherChangeTypes.Renamed:
-                    log.Warn(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
-                    break;
-                default:
-                    log.Warn(String.Format("Got '{0}' unexpected {1} event", e.FullPath, e.ChangeType));
-                    break;
-            }
+                switch (e.ChangeType)
+                {
+                    case WatcherChangeTypes.Created:
+                        log.Warn(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
+                        ParseUsersFileAndRaiseEvents();
+                        break;
+                    case WatcherChangeTypes.Deleted:
+                        log.Warn(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
+                        break;
+                    case WatcherChangeTypes.Changed:
+                        log.Info(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
+                        ParseUsersFileAndRaiseEvents();
+                        break;
+                    case WatcherChangeTypes.Renamed:
+                        log.Warn(String.Format("Got '{0}' {1} event", e.FullPath, e.ChangeType));
+                        break;
+                    default:
+                        log.Warn(String.Format("Got '{0}' unexpected {1} event", e.FullPath, e.ChangeType));
+                        break;
+                }
             }
         }
 
