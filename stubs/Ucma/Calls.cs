@@ -389,15 +389,12 @@ namespace Microsoft.Rtc.Collaboration
         /// </summary>
         internal void Terminate()
         {
-            CallState previous = _state;
             if (!SetState(CallState.Terminating, CallState.Idle, CallState.Incoming, CallState.Establishing, CallState.Established))
                 return;
             DisconnectMedia();
             _established.TrySetException(new FailureResponseException(new SipResponseData(487, "Request Terminated")));
             Replaced.TrySetException(new InvalidOperationException("Call terminated"));
             SetState(CallState.Terminated, CallState.Terminating);
-            if (previous == CallState.Incoming)
-                Peer._established.TrySetException(new FailureResponseException(new SipResponseData(487, "Request Terminated")));
             Peer?.Terminate();
         }
 

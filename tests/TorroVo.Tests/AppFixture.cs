@@ -86,6 +86,11 @@ namespace TorroVo.Tests
             return (response.StatusCode, response.Content.ReadAsStringAsync().Result);
         }
 
+        public void SetConfig(string name, string value)
+        {
+            Assert.Equal(HttpStatusCode.NoContent, Send(HttpMethod.Post, $"appConfig/setVal?name={name}&value={WebUtility.UrlEncode(value)}").Status);
+        }
+
         public string Get(string path)
         {
             var (status, body) = Send(HttpMethod.Get, path);

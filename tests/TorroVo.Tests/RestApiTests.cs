@@ -30,7 +30,7 @@ namespace TorroVo.Tests
         {
             Assert.Equal("*789", (string)GetObject("appConfig")["testCallNumber"]);
 
-            Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, "appConfig/setVal?name=testCallNumber&value=*790").Status);
+            _app.SetConfig("testCallNumber", "*790");
             Assert.Equal("*790", (string)GetObject("appConfig")["testCallNumber"]);
             Assert.Contains("testCallNumber=\"*790\"", File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile));
 

@@ -38,7 +38,7 @@ namespace TorroVo.Tests
                         while (true)
                             syslogServer.Receive(ref from);
                     }));
-                    _app.Send(HttpMethod.Post, "appConfig/setVal?name=testCallNumber&value=*789");
+                    _app.SetConfig("testCallNumber", "*789");
                     Assert.Throws<SocketException>(() => { syslogServer.Receive(ref from); });
                 }
                 finally

@@ -35,11 +35,6 @@ namespace TorroVo.Tests
             return ServerPart.DeliverCall($"sip:{fromExtension}@{ProxyHost}", $"sip:{dialled}@{ProxyHost};user=phone", "Proxy", "Caller " + fromExtension);
         }
 
-        private void SetConfig(string name, string value)
-        {
-            Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, $"appConfig/setVal?name={name}&value={WebUtility.UrlEncode(value)}").Status);
-        }
-
         [Fact]
         public void LyncCallToUserIsRelayedToItsProxyDestination()
         {
@@ -126,7 +121,7 @@ namespace TorroVo.Tests
             Eventually(() => refused.Rejection != null, "a final answer");
             Assert.Equal(404, refused.Rejection.ResponseCode);
 
-            SetConfig("allowUserDial", "true");
+            _app.SetConfig("allowUserDial", "true");
             try
             {
                 CallFromProxy("4001", "5551234");
@@ -138,7 +133,7 @@ namespace TorroVo.Tests
             }
             finally
             {
-                SetConfig("allowUserDial", "false");
+                _app.SetConfig("allowUserDial", "false");
             }
         }
 
@@ -227,7 +222,7 @@ namespace TorroVo.Tests
             Thread.Sleep(300);
             Assert.DoesNotContain(ServerPart.Messages, m => m.To == "sip:4002@example.com;user=phone");
 
-            SetConfig("outboundHost", "127.0.0.1");
+            _app.SetConfig("outboundHost", "127.0.0.1");
             try
             {
                 Assert.True(ServerPart.DeliverPresence(Bob, "mwi", Mwi));
@@ -236,7 +231,7 @@ namespace TorroVo.Tests
             }
             finally
             {
-                SetConfig("outboundHost", "localhost");
+                _app.SetConfig("outboundHost", "localhost");
             }
         }
 
