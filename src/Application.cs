@@ -5,6 +5,8 @@
  * class below supplies the service account, name and automatic start type that InstallHelper picks
  * up through the RunInstaller attribute. Help or an unknown switch exits the process before any
  * action is taken.
+ * The Application class, which both the console and the service run, starts the connector's
+ * parts in the order they depend on each other and stops them in reverse.
  */
 using NLog;
 using System;

@@ -22,7 +22,9 @@ namespace NLog.Targets.Syslog
         protected override byte[] GetBytesToWrite(LogEventInfo logEvent)
         {
             int priority = UserFacility * 8 + Severity(logEvent.Level);
-            string timestamp = logEvent.TimeStamp.ToString("MMM dd HH:mm:ss", CultureInfo.InvariantCulture);
+            // RFC 3164 pads a one-digit day with a space: "Dec  8 14:03:00"
+            var time = logEvent.TimeStamp;
+            string timestamp = string.Format(CultureInfo.InvariantCulture, "{0:MMM} {1,2} {0:HH:mm:ss}", time, time.Day);
             string message = $"<{priority}>{timestamp} {Environment.MachineName} {RenderLogEvent(Layout, logEvent)}";
             return Encoding.UTF8.GetBytes(message);
         }

@@ -49,13 +49,11 @@ namespace Microsoft.Rtc.Collaboration.AudioVideo
         }
 
         /// <summary>
-        /// The call to establish to the transfer destination, presenting the same identity.
+        /// The call to establish to the transfer destination, in a new conversation of the same endpoint.
         /// </summary>
         public AudioVideoCall Accept(CallAcceptOptions options)
         {
             var conversation = new Conversation(_call.Conversation.Endpoint);
-            var identity = _call.Conversation.LocalIdentity;
-            conversation.Impersonate(identity.Uri, identity.PhoneUri, identity.DisplayName);
             return new AudioVideoCall(conversation) { PresetDestination = TransferDestination };
         }
     }

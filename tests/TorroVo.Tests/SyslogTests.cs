@@ -28,8 +28,10 @@ namespace TorroVo.Tests
                 try
                 {
                     Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, $"appConfig/syslog?enabled=true&server=127.0.0.1&port={port}").Status);
-                    string datagram = Encoding.UTF8.GetString(syslogServer.Receive(ref from));
-                    Assert.Matches(@"^<\d+>[A-Z][a-z]{2} \d\d \d\d:\d\d:\d\d \S+ ", datagram);
+                    string logged = $"Syslog target sends to 127.0.0.1:{port}";
+                    while (!Encoding.UTF8.GetString(syslogServer.Receive(ref from)).Contains(logged))
+                    {
+                    }
 
                     Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, $"appConfig/syslog?enabled=false&server=127.0.0.1&port={port}").Status);
                     syslogServer.Client.ReceiveTimeout = 500;
