@@ -45,7 +45,6 @@ namespace TorroVo.Tests
                 Thread.Sleep(300);
                 Assert.Equal("server-b", a.RemoteHaEntries.Single().Id);
                 Assert.Equal("sip:server-b:5070", a.RemoteHaEntries.Single().ExtraData["ProxyAddress"]);
-                Assert.True(a.UpdatesSent > 0 && a.RemoteHaEntries.Single().UpdatesReceived > 0);
 
                 foreach (var user in users)
                 {

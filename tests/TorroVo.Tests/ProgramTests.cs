@@ -66,7 +66,11 @@ namespace TorroVo.Tests
             var output = new StringBuilder();
             using (var process = Start(dir, "mono", "TorroVo.exe " + arguments, output))
             {
-                Assert.True(process.WaitForExit(30000));
+                if (!process.WaitForExit(30000))
+                {
+                    process.Kill();
+                    Assert.Fail("TorroVo.exe " + arguments + " did not exit");
+                }
                 process.WaitForExit();
                 return (process.ExitCode, Text(output));
             }

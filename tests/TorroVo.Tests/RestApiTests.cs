@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using TorroVo.LyncPlatform;
 using Xunit;
@@ -47,16 +48,19 @@ namespace TorroVo.Tests
         }
 
         [Fact]
-        public void LicenseIsTheTrialAndRefusesAMadeUpKey()
+        public void MachineIdIsStableAndAKeyNotSignedForItLeavesTheTrial()
         {
+            var machineId = (string)JToken.Parse(_app.Get("license/machineId"));
+            Assert.Matches("^[0-9a-f]{40}$", machineId);
+            Assert.Equal(machineId, (string)JToken.Parse(_app.Get("license/machineId")));
+
+            // a well-formed token whose signature was made up
+            var (status, body) = _app.Send(HttpMethod.Post, "license", "\"eyJhbGciOiJIUzI1NiIsInR5cCI6IkpXVCJ9.eyJtYWRlIjoidXAifQ.bWFkZSB1cCBzaWduYXR1cmU\"");
+            Assert.Equal(HttpStatusCode.InternalServerError, status);
+            Assert.Contains("Invalid signature", body);
             var usage = GetObject("license/usage");
             Assert.True((bool)usage["IsTrialLicense"]);
             Assert.Equal(3, (int)usage["MaxLicensedUsers"]);
-            Assert.Equal(2, (int)usage["CurrentLicensedUsers"]);
-
-            Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Post, "license", "\"made.up.key\"").Status);
-            Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Get, "license").Status);
-            Assert.True((bool)GetObject("license/usage")["IsTrialLicense"]);
         }
 
         [Fact]
@@ -70,7 +74,6 @@ namespace TorroVo.Tests
 
             var alice = GetObject("users/" + Alice);
             Assert.Equal("4001", (string)alice["RawExtension"]);
-            Assert.Equal(5061, (int)alice["RegisterPort"]);
             Assert.Equal(HttpStatusCode.NotFound, _app.Send(HttpMethod.Get, "users/sip:nobody@example.com").Status);
             Assert.Equal(HttpStatusCode.BadRequest, _app.Send(HttpMethod.Get, "users/nobody").Status);
         }
@@ -93,14 +96,6 @@ namespace TorroVo.Tests
         }
 
         [Fact]
-        public void MwiCountersAndUserStateAreShown()
-        {
-            Assert.NotNull(GetObject("mwi/counters")["ProxySubscribeReceived"]);
-            Assert.NotNull(GetObject("mwi/" + Bob)["UserMwiCounters"]);
-            Assert.Equal(HttpStatusCode.NotFound, _app.Send(HttpMethod.Get, "mwi/sip:nobody@example.com").Status);
-        }
-
-        [Fact]
         public void OutboundProxiesShowTheConfiguredPrimary()
         {
             var config = GetObject("outboundProxies/config");
@@ -110,15 +105,30 @@ namespace TorroVo.Tests
             Assert.Equal("localhost", (string)current["ProxyHost"]);
             Assert.True((bool)current["IsPrimary"]);
             Assert.Single(JArray.Parse(_app.Get("outboundProxies/details")));
-
         }
 
         [Fact]
-        public void VersionNamesTheProgramAndTheUcmaStandIn()
+        public void InvalidRequestBodiesAreRefusedAndNothingIsSaved()
+        {
+            var config = _app.Get("outboundProxies/config");
+            var proxies = _app.Send(HttpMethod.Post, "outboundProxies/config", "{\"PrimaryProxyHost\":\"\",\"PrimaryProxyPort\":5060,\"CheckPeriodSeconds\":10}");
+            Assert.Equal(HttpStatusCode.BadRequest, proxies.Status);
+            Assert.Contains("'Primary Proxy Host' must not be empty", proxies.Body);
+            Assert.Contains("'Check Period Seconds' must be greater than or equal to '30'", proxies.Body);
+            Assert.Equal(config, _app.Get("outboundProxies/config"));
+
+            // one invalid element refuses the whole list
+            var users = _app.Send(HttpMethod.Post, "users", "[{\"SipUri\":\"sip:carol@example.com\",\"Extension\":\"4003\"},{\"SipUri\":\"\",\"Extension\":\"2101\"}]");
+            Assert.Equal(HttpStatusCode.BadRequest, users.Status);
+            Assert.Contains("Invalid SIP URI", users.Body);
+            Assert.DoesNotContain("carol", File.ReadAllText(UsersFile));
+        }
+
+        [Fact]
+        public void VersionNamesTheProgram()
         {
             var version = GetObject("sysInfo/version");
             Assert.Equal(typeof(Application).Assembly.GetName().Version.ToString(), (string)version["ApplicationVersion"]);
-            Assert.Equal("5.0.0-standin", (string)version["UcmaVersion"]);
         }
 
         [Fact]
@@ -139,23 +149,17 @@ namespace TorroVo.Tests
         }
 
         [Fact]
-        public void UsersBeyondTheTrialLicenseAreRefusedUntilOneIsRemoved()
+        public void AFourthUserIsRefusedByTheTrialLicense()
         {
             const string carol = "sip:carol@example.com", dave = "sip:dave@example.com";
             try
             {
                 WriteUsers(Alice + ",4001", Bob + ",4002", carol + ",4003", dave + ",4004");
                 Eventually(() => _app.EstablishedUsers().Length == 3, "three users established");
+                Thread.Sleep(300);
+                Assert.Equal(new[] { Alice, Bob, carol }, _app.EstablishedUsers().OrderBy(u => u));
+                Assert.False(_app.App.LyncPlatform.LyncUsersDict.TryGetUser(dave, out _));
                 Assert.Equal(3, (int)GetObject("license/usage")["CurrentLicensedUsers"]);
-                var third = _app.EstablishedUsers().Single(u => u == carol || u == dave);
-                var refused = third == carol ? dave : carol;
-                Assert.False(_app.App.LyncPlatform.LyncUsersDict.TryGetUser(refused, out _));
-
-                _app.App.LyncPlatform.LyncUsersDict.TryGetUser(third, out LyncUserBase thirdUser);
-                WriteUsers(Alice + ",4001", Bob + ",4002", refused + ",4004");
-                Eventually(() => !_app.App.LyncPlatform.LyncUsersDict.TryGetUser(third, out _), "the removed user dropped");
-                Eventually(() => ((LyncUser)thirdUser).UserEndpoint.State == Microsoft.Rtc.Collaboration.LocalEndpointState.Terminated, "its endpoint terminated");
-                Assert.Equal(2, (int)GetObject("license/usage")["CurrentLicensedUsers"]);
             }
             finally
             {

@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading;
 using Microsoft.Rtc.Collaboration;
 using Microsoft.Rtc.Signaling;
+using Newtonsoft.Json.Linq;
 using UcmaStandIn;
 using Xunit;
 using static TorroVo.Tests.AppFixture;
@@ -181,13 +182,19 @@ namespace TorroVo.Tests
         [Fact]
         public void MwiReachesSubscribedProxyInDialog()
         {
+            int subscribes = (int)JObject.Parse(_app.Get("mwi/counters"))["ProxySubscribeReceived"];
             var subscription = ServerPart.DeliverSubscribe($"sip:4001@{ProxyHost}", "sip:proxy@proxy.local", false);
             Eventually(() => subscription.Responses.Length == 1, "the SUBSCRIBE answered");
             Assert.Equal(200, subscription.Responses[0].ResponseCode);
+            Assert.Equal(subscribes + 1, (int)JObject.Parse(_app.Get("mwi/counters"))["ProxySubscribeReceived"]);
 
             Assert.True(ServerPart.DeliverPresence(Alice, "mwi", Mwi));
             var body = $"Messages-Waiting: yes\r\nMessage-Account: sip:4001@{ProxyHost}\r\nVoice-Message: 2/5 (0/0)\r\n\r\n";
             Eventually(() => subscription.Notifications.Contains(body), "the in-dialog NOTIFY");
+            var state = JObject.Parse(_app.Get("mwi/" + Alice));
+            Assert.Equal(2, (int)state["LastMwi"]["UnreadVoiceMailCount"]);
+            Assert.True((int)state["UserMwiCounters"]["ProxyNotifySendOk"] > 0);
+            Assert.Equal(HttpStatusCode.NotFound, _app.Send(HttpMethod.Get, "mwi/sip:nobody@example.com").Status);
 
             int notified = subscription.Notifications.Length;
             subscription.Refresh();
