@@ -259,6 +259,8 @@ namespace Microsoft.Rtc.Collaboration.AudioVideo
 
         public event EventHandler<ToneControllerEventArgs> ToneReceived;
 
+        private Task _sent = Task.CompletedTask;
+
         public void AttachFlow(AudioVideoFlow flow)
         {
             if (AudioVideoFlow != null)
@@ -283,8 +285,14 @@ namespace Microsoft.Rtc.Collaboration.AudioVideo
             if (flow.State != MediaFlowState.Active)
                 throw new InvalidOperationException("Flow is " + flow.State);
             var remote = flow.Peer?.ToneController;
-            if (remote != null)
-                AsyncOperation.Raise(remote.ToneReceived, remote, new ToneControllerEventArgs(tone, volume));
+            var handler = remote?.ToneReceived;
+            if (handler != null)
+            {
+                // Each tone is raised on another thread once the one sent before it is delivered.
+                var args = new ToneControllerEventArgs(tone, volume);
+                lock (this)
+                    _sent = _sent.ContinueWith(t => handler(remote, args));
+            }
         }
     }
 

@@ -46,8 +46,10 @@ namespace TorroVo.Tests
             placed.Answer();
             Eventually(() => caller.Call.State == CallState.Established, "the Lync call accepted");
 
-            caller.SendTone(5);
-            Eventually(() => placed.TonesReceived.SequenceEqual(new[] { 5 }), "the tone relayed");
+            var tones = new[] { 3, 11, 5, 0, 9, 1 };
+            foreach (var tone in tones)
+                caller.SendTone(tone);
+            Eventually(() => placed.TonesReceived.SequenceEqual(tones), "the tones relayed in the order sent");
             caller.SendAudio(new byte[] { 1, 2, 3, 4 });
             Eventually(() => placed.AudioReceived.SequenceEqual(new byte[] { 1, 2, 3, 4 }), "the audio relayed");
 
