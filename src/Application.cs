@@ -59,12 +59,13 @@ namespace TorroVo
 				try
 				{
 					// InstallHelper runs the installers marked with RunInstaller in this assembly.
-					// A failure is only logged, so the process still ends normally.
+					// A failure is logged and ends the process with a failure exit code.
 					ManagedInstallerClass.InstallHelper(new string[] { Assembly.GetExecutingAssembly().Location });
 				}
 				catch (Exception ex)
 				{
 					log.Warn(ex, "Service install fail");
+					Environment.ExitCode = 1;
 				}
 			}
 			else if (uninstall)
@@ -75,7 +76,8 @@ namespace TorroVo
 				}
 				catch (Exception ex)
 				{
-					log.Info(ex, "Service uninstall fail");
+					log.Warn(ex, "Service uninstall fail");
+					Environment.ExitCode = 1;
 				}
 			}
 			else

@@ -109,6 +109,7 @@ namespace TorroVo.Config
             catch (Exception ex)
             {
                 log.Error(ex, "Configuration save error");
+                throw;
             }
         }
     }

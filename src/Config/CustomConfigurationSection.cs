@@ -206,6 +206,7 @@ namespace TorroVo.Config
             catch (Exception ex)
             {
                 log.Warn(ex, "Failed to restore defaults");
+                throw;
             }
         }
     }

@@ -344,6 +344,9 @@ namespace TorroVo.LyncPlatform
                 {
                     log.Warn("Failed to add user '" + userEntry.SipUri + "' - already exists");
                     _app.LicenseManager.ReleaseUserLicense();
+                    // Nothing of this call is left to undo, so the finally block must not remove
+                    // the user that holds this key.
+                    success = true;
                     return;
                 }
 
@@ -442,10 +445,10 @@ namespace TorroVo.LyncPlatform
         }
 
         /// <summary>
-        /// Takes a dialled SIP or tel URI and hands its user part to each translator in turn. The
-        /// first translator to return true supplies the target URI, any extra headers, or a
-        /// redirect URI for a remote caller. All three outputs start as null, and an unparsable URI
-        /// or one without a user part returns false.
+        /// Takes a dialled SIP or tel URI and hands its user part, or a tel URI's number, to each
+        /// translator in turn. The first translator to return true supplies the target URI, any extra
+        /// headers, or a redirect URI for a remote caller. All three outputs start as null, and an
+        /// unparsable URI or one with neither returns false.
         /// </summary>
         public bool TryTranslateNumber(LyncUserBase caller, string inputSipUri, out string outputSipUri, out IEnumerable<SignalingHeader> headers, out string redirectSipUri)
         {
@@ -458,7 +461,7 @@ namespace TorroVo.LyncPlatform
             redirectSipUri = null;
 
             SipUriParser sup;
-            if (!SipUriParser.TryParse(inputSipUri, out sup) || String.IsNullOrEmpty(sup.User))
+            if (!SipUriParser.TryParse(inputSipUri, out sup))
             {
                 return false;
             }

@@ -461,6 +461,8 @@ namespace TorroVo.LyncPlatform
                             {
                                 var inner = ex.InnerException != null ? ex.InnerException : ex;
                                 log.Warn($"Unsolicited MWI end send error: '{inner.Message}'");
+                                _userMwiCounters._proxyUnsolicitedNotifySendFail++;
+                                Interlocked.Increment(ref UserMwiCounters.Total._proxyUnsolicitedNotifySendFail);
                             }
                             catch (Exception ex)
                             {

@@ -86,11 +86,15 @@ namespace TorroVo.Mwi
             {
                 var subscriptionSessionAcceptOptions = GetSubscriptionSessionAcceptOptions(isPollingRequest);
                 // The current-sessions count rises here, before the accept has completed; only the
-                // Terminated branch of SessionStateChanged lowers it again.
-                _userMwiCounters._proxyCurrentSubscribeSessions++;
-                // Total is one instance shared by every handler, so its fields are changed through
-                // Interlocked, while per-user fields use plain increments.
-                Interlocked.Increment(ref UserMwiCounters.Total._proxyCurrentSubscribeSessions);
+                // Terminated branch of SessionStateChanged lowers it again, so a poll, which hooks
+                // no events, is not counted.
+                if (!isPollingRequest)
+                {
+                    _userMwiCounters._proxyCurrentSubscribeSessions++;
+                    // Total is one instance shared by every handler, so its fields are changed
+                    // through Interlocked, while per-user fields use plain increments.
+                    Interlocked.Increment(ref UserMwiCounters.Total._proxyCurrentSubscribeSessions);
+                }
 
                 if (isPollingRequest)
                 {
@@ -323,7 +327,14 @@ namespace TorroVo.Mwi
                 session.BeginTerminate(null, 
                     (ar) =>
                 {
-                    session.EndTerminate(ar);
+                    try
+                    {
+                        session.EndTerminate(ar);
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Warn(ex, "MWI expired session EndTerminate error");
+                    }
                 }, null);
             }
         }

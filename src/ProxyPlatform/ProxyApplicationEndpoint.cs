@@ -335,6 +335,7 @@ namespace TorroVo.ProxyPlatform
                     {
                         Interlocked.Increment(ref UserMwiCounters.Total._proxyRedirectFail);
                         log.Warn(ex, "Failed to start send MWI redirect to '" + cleanFromUri + "'");
+                        ProxyMwiSessionHandler.SafeDecline(e.Session, 500, "Redirect failed");
                     }
                 }
             }

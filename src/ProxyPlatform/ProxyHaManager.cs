@@ -241,7 +241,9 @@ namespace TorroVo.ProxyPlatform
         /// </summary>
         private async Task CheckProxiesAsync()
         {
-            ProxyInfo[] proxies = _proxies.ToArray();
+            ProxyInfo[] proxies;
+            lock (_syncRoot)
+                proxies = _proxies.ToArray();
             foreach (ProxyInfo proxy in proxies)
             {
                 // use the first proxy that replies, try the next one if it didn't

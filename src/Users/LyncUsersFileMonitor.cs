@@ -236,6 +236,7 @@ namespace TorroVo.Users
                     else
                     {
                         bool duplicateExtensionFound = false;
+                        int reserved = 0;
                         foreach (var extension in item.AllExtensions)
                         {
                             if (!extensions.Add(extension))
@@ -246,9 +247,12 @@ namespace TorroVo.Users
 
                                 break;
                             }
+                            reserved++;
                         }
                         if (duplicateExtensionFound)
                         {
+                            // the dropped entry's own extensions are free for later entries
+                            extensions.ExceptWith(item.AllExtensions.Take(reserved));
                             uris.Remove(item.SipUri);
                             continue;
                         }
@@ -267,7 +271,7 @@ namespace TorroVo.Users
                 {
                     if (forceDeleteAdd)
                     {
-                        usersToDelete = hash;
+                        usersToDelete = _currentFileEntries;
                         usersToAdd = hash;
                     }
                     else

@@ -90,7 +90,7 @@ namespace TorroVo.Util
 				{
 					// Duplicates inside keys also fail: for {"a","b","a"}, "a" and "b" are added,
 					// the second "a" throws, both are rolled back, and the result is false.
-					foreach (TKey key in keys)
+					foreach (TKey key in valueEntry.Keys)
 					{
 						_dict.Add(key, valueEntry);
 						addedKeys.Add(key);

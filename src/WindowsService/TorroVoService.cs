@@ -62,8 +62,10 @@ namespace TorroVo.WindowsService
 			DateTime startedStartStopTime = DateTime.Now;
 			Task backgTask = Task.Factory.StartNew(() => startStop(args));
 
-			// Wait until completed in loop, requesting more time as needed
-			if (!backgTask.Wait(estimatedTime))
+			// Wait until completed in loop, requesting more time as needed. The wait handle, unlike
+			// Task.Wait, doesn't throw for a faulted task, so the checks below log it first.
+			var completed = ((IAsyncResult)backgTask).AsyncWaitHandle;
+			if (!completed.WaitOne(estimatedTime))
 			{
 				// Each round requests 6000 ms and then waits 3000 ms, so every request covers the
 				// next wait with 3000 ms to spare.
@@ -77,7 +79,7 @@ namespace TorroVo.WindowsService
 					RequestTime(requestTime);
 					log.Info("Service start/stop not completed yet after '{0}'. Requested additional {1} ms", elapsed, requestTime);
 
-				} while (!backgTask.Wait(extraTimeIncrement));
+				} while (!completed.WaitOne(extraTimeIncrement));
 			}
 
 			if (backgTask.Status == TaskStatus.RanToCompletion)

@@ -94,12 +94,12 @@ namespace TorroVo.Tests
             Assert.Equal(254, invalid.ExitCode);
             Assert.Contains("Error: Invalid argument '--bogus'", invalid.Output);
 
-            // installing a Windows service fails here, and the failure is only logged
+            // installing a Windows service fails here, and the failure is logged and exits with 1
             var install = Run(dir, "--install");
-            Assert.Equal(0, install.ExitCode);
+            Assert.Equal(1, install.ExitCode);
             Assert.Contains("Service install fail", install.Output);
             var uninstall = Run(dir, "-u");
-            Assert.Equal(0, uninstall.ExitCode);
+            Assert.Equal(1, uninstall.ExitCode);
             Assert.Contains("Service uninstall fail", uninstall.Output);
             Assert.DoesNotContain("Starting application", install.Output + uninstall.Output);
         }

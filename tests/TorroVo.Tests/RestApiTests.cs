@@ -33,7 +33,21 @@ namespace TorroVo.Tests
 
             _app.SetConfig("testCallNumber", "*790");
             Assert.Equal("*790", (string)GetObject("appConfig")["testCallNumber"]);
-            Assert.Contains("testCallNumber=\"*790\"", File.ReadAllText(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile));
+            var configFile = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile;
+            Assert.Contains("testCallNumber=\"*790\"", File.ReadAllText(configFile));
+
+            // a file that can't be written fails the request
+            File.Move(configFile, configFile + ".saved");
+            Directory.CreateDirectory(configFile);
+            try
+            {
+                Assert.Equal(HttpStatusCode.InternalServerError, _app.Send(HttpMethod.Post, "appConfig/setVal?name=testCallNumber&value=*791").Status);
+            }
+            finally
+            {
+                Directory.Delete(configFile);
+                File.Move(configFile + ".saved", configFile);
+            }
 
             Assert.Equal(HttpStatusCode.NoContent, _app.Send(HttpMethod.Post, "appConfig/restoreDefaults").Status);
             Assert.Equal("*789", (string)GetObject("appConfig")["testCallNumber"]);

@@ -104,9 +104,16 @@ namespace TorroVo.Tests
                 Eventually(() => subscription.Responses.Length == 1, "the SUBSCRIBE answered");
                 Assert.Equal(303, subscription.Responses[0].ResponseCode);
                 Assert.Contains(subscription.Responses[0].Headers, h => h.Name == "Contact" && h.GetValue() == "<" + partner + ">");
+
+                // the users file listing her too leaves her with her owner; carol, added after her, marks the pass done
+                WriteUsers(Alice + ",4001", Bob + ",4002", erin + ",4005", "sip:carol@example.com,4003");
+                Eventually(() => _app.EstablishedUsers().Length == 3, "carol established");
+                Assert.True(dict.TryGetUser(erin, out var held) && held is TorroVo.LyncPlatform.RemoteHaLyncUser);
             }
             finally
             {
+                WriteUsers(Alice + ",4001", Bob + ",4002");
+                Eventually(() => _app.Get("users/count") == "2" && _app.EstablishedUsers().Length == 2, "the two users back");
                 dict.TryRemoveUser(erin, out _);
             }
         }
