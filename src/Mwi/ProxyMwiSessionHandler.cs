@@ -95,8 +95,7 @@ namespace TorroVo.Mwi
                     // through Interlocked, while per-user fields use plain increments.
                     Interlocked.Increment(ref UserMwiCounters.Total._proxyCurrentSubscribeSessions);
                 }
-
-                if (isPollingRequest)
+                else
                 {
                     _userMwiCounters._proxyPollingRequests++;
                     Interlocked.Increment(ref UserMwiCounters.Total._proxyPollingRequests);
