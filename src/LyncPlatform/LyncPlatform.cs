@@ -522,7 +522,7 @@ namespace TorroVo.LyncPlatform
         public static string GetUserAgent()
         {
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-            return "Dorbevio TorroVo (" + version + ")";
+            return UserAgentPrefix + " (" + version + ")";
         }
 
         /// <summary>

@@ -429,7 +429,7 @@ namespace TorroVo.LyncPlatform
         {
             try
             {
-                if (AppConfig.Instance.SystemConfig.outboundHost == "localhost")
+                if (AppConfig.Instance.SystemConfig.outboundHost == SystemConfig.DefaultShouldChangeOutboundHost)
                 {
                     _userMwiCounters._proxyUnsolicitedNotifySendSkip++;
                     Interlocked.Increment(ref UserMwiCounters.Total._proxyUnsolicitedNotifySendSkip);
@@ -442,8 +442,8 @@ namespace TorroVo.LyncPlatform
                     var body = exchMwi.GetRfc3842MwiNotificationBody(proxyDest);
 
                     SendMessageOptions options = new SendMessageOptions();
-                    options.ContentDescription = new ContentDescription(new ContentType("application/simple-message-summary"), body);
-                    options.Headers.Add(new SignalingHeader("Event", "message-summary"));
+                    options.ContentDescription = new ContentDescription(new ContentType(ExchMwi.MwiContentTypeName), body);
+                    options.Headers.Add(new SignalingHeader("Event", ExchMwi.MwiEventPackageName));
 
                     options.SetLocalIdentity(proxyDest, _userEndpoint.OwnerDisplayName);
                     var proxyRealTimeEndpoint = _proxyApplicationEndpoint.ApplicationEndpoint.InnerEndpoint;

@@ -32,7 +32,7 @@ namespace TorroVo.Mwi
         /// One content type is shared by every body this class sets, both in accept responses and
         /// in NOTIFY requests.
         /// </summary>
-        private static readonly ContentType s_MwiContentType = new ContentType("application/simple-message-summary");
+        private static readonly ContentType s_MwiContentType = new ContentType(ExchMwi.MwiContentTypeName);
 
         private readonly LyncUser _lyncUser;
         private readonly SubscriptionSessionReceivedEventArgs _subscriptionSessionReceivedEventArgs;

@@ -57,7 +57,7 @@ namespace TorroVo.ProxyPlatform
             {
 				_applicationEndpoint.RegisterForIncomingCall<AudioVideoCall>(ProxyIncomingCallReceived);
 
-                _applicationEndpoint.InnerEndpoint.RegisterForSubscriptionSession("message-summary", new[] {new ContentType("application/simple-message-summary")}, MwiSubscribeSessionReceived);
+                _applicationEndpoint.InnerEndpoint.RegisterForSubscriptionSession(ExchMwi.MwiEventPackageName, new[] {new ContentType(ExchMwi.MwiContentTypeName)}, MwiSubscribeSessionReceived);
                 // Decline unexpected messages (MESSAGE etc.)
                 _applicationEndpoint.InnerEndpoint.MessageReceived += MessageReceived;
             }
@@ -65,7 +65,7 @@ namespace TorroVo.ProxyPlatform
             {
 				_applicationEndpoint.UnregisterForIncomingCall<AudioVideoCall>(ProxyIncomingCallReceived);
 
-                _applicationEndpoint.InnerEndpoint.UnregisterForSubscriptionSession("message-summary");
+                _applicationEndpoint.InnerEndpoint.UnregisterForSubscriptionSession(ExchMwi.MwiEventPackageName);
                 _applicationEndpoint.InnerEndpoint.MessageReceived -= MessageReceived;
             }
         }
@@ -311,7 +311,7 @@ namespace TorroVo.ProxyPlatform
                 {
                     try
                     {
-                        string ownerProxyAddress = (string) ((RemoteHaLyncUser) fromUser).HaEntry.ExtraData["ProxyAddress"];
+                        string ownerProxyAddress = (string) ((RemoteHaLyncUser) fromUser).HaEntry.ExtraData[LyncPlatform.LyncPlatform.HaProxyAddressPropName];
 
                         // Redirect to owner contact URI
                         log.Info($"Sending MWI subscribe redirect from user '{cleanFromUri}' to HA owner '{ownerProxyAddress}'");

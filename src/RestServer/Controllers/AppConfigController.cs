@@ -43,9 +43,9 @@ namespace TorroVo.RestServer.Controllers
         [HttpPost]
         public void SetSyslog(bool enabled, string server="127.0.0.1", int port=514)
         {
-            AppConfig.Instance.SystemConfig.SetSingleSystemConfigData("syslogEnabled", enabled);
-            AppConfig.Instance.SystemConfig.SetSingleSystemConfigData("syslogServer", server);
-            AppConfig.Instance.SystemConfig.SetSingleSystemConfigData("syslogPort", port);
+            AppConfig.Instance.SystemConfig.SetSingleSystemConfigData(SystemConfig.SyslogEnabledName, enabled);
+            AppConfig.Instance.SystemConfig.SetSingleSystemConfigData(SystemConfig.SyslogServerName, server);
+            AppConfig.Instance.SystemConfig.SetSingleSystemConfigData(SystemConfig.SyslogPortName, port);
             AppConfig.Instance.Save();
             TorroVo.Util.NlogUtils.ConfigureSyslogTarget();
         }
