@@ -86,7 +86,6 @@ namespace TorroVo.Config
 
         public void SetSingleSystemConfigData(string property, object value)
         {
-            var sectionData = AppConfig.Instance.SystemConfig;
             try
             {
                 PropertyInfo prop = this.GetType().GetProperty(property);
@@ -182,12 +181,12 @@ namespace TorroVo.Config
                     var configDefaultValueAttr = thisProp.GetCustomAttribute<ConfigurationPropertyAttribute>();
                     if (configDefaultValueAttr != null)
                     {
-                        var defalutValue = configDefaultValueAttr.DefaultValue;
+                        var defaultValue = configDefaultValueAttr.DefaultValue;
                         var currentValue = thisProp.GetValue(this);
-                        if (!defalutValue.Equals(currentValue))
+                        if (!defaultValue.Equals(currentValue))
                         {
-                            log.Warn($"Restoring '{thisProp.Name}' value from '{currentValue}' to '{defalutValue}'");
-                            thisProp.SetValue(this, defalutValue);
+                            log.Warn($"Restoring '{thisProp.Name}' value from '{currentValue}' to '{defaultValue}'");
+                            thisProp.SetValue(this, defaultValue);
                             changed = true;
                         }
                     }

@@ -287,12 +287,11 @@ namespace TorroVo.LyncPlatform
                 try
                 {
                     log.Info($"'{_sipUri}' declining incoming call due to UA mismatch: '{ua}'");
-                    var t = new CallDeclineOptions(AppConfig.Instance.SystemConfig.uaDeclineCode);
-                    e.Call.Decline(t);
+                    e.Call.Decline(new CallDeclineOptions(AppConfig.Instance.SystemConfig.uaDeclineCode));
                 }
                 catch (Exception ex)
                 {
-                    log.Warn(ex, $"Failed to decline incoming call");
+                    log.Warn(ex, "Failed to decline incoming call");
                 }
                 return;
             }
@@ -322,7 +321,7 @@ namespace TorroVo.LyncPlatform
             }
             catch (Exception ex)
             {
-                log.Warn(ex, $"Incoming call error");
+                log.Warn(ex, "Incoming call error");
                 e.Call.BeginTerminate(ar => e.Call.EndTerminate(ar), null);
             }
         }
@@ -466,7 +465,7 @@ namespace TorroVo.LyncPlatform
                             }
                             catch (Exception ex)
                             {
-                                log.Warn(ex, $"Unsolicited MWI end send error");
+                                log.Warn(ex, "Unsolicited MWI end send error");
                                 _userMwiCounters._proxyUnsolicitedNotifySendFail++;
                                 Interlocked.Increment(ref UserMwiCounters.Total._proxyUnsolicitedNotifySendFail);
                             }

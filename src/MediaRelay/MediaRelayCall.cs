@@ -48,7 +48,7 @@ namespace TorroVo.MediaRelay
             _inCall.ApplicationContext = this;
             _outCall.ApplicationContext = this;
 
-            var terminator = new CallPairTerminator(_inCall, _outCall);
+            new CallPairTerminator(_inCall, _outCall);
 
             _dtmfRelay = new DtmfRelay(_inCall, _outCall);
 

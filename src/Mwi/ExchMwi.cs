@@ -115,11 +115,9 @@ namespace TorroVo.Mwi
                 throw new ArgumentException("accountName");
             }
 
-            var ret = $"Messages-Waiting: {(_messageWaiting ? "yes" : "no")}\r\n" +
+            return $"Messages-Waiting: {(_messageWaiting ? "yes" : "no")}\r\n" +
                       $"Message-Account: {accountName}\r\n" +
                       $"Voice-Message: {_unreadVoiceMailCount}/{_readVoiceMailCount} (0/0)\r\n\r\n";
-
-            return ret;
         }
 
         public override string ToString()

@@ -10,7 +10,7 @@ namespace TorroVo.Users
 {
     public class LyncUserFileEntry
 	{
-		private static readonly string[] s_emptyExtensions = new string[0] {};
+		private static readonly string[] s_emptyExtensions = new string[0];
 
 		private static readonly char[] s_splitChars = new[] { '|' };
 
