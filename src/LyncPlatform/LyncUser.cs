@@ -334,12 +334,12 @@ namespace TorroVo.LyncPlatform
                 return new[] { _sipUri };
             }
             List<string> proxyDestinations = new List<string>();
-            var uriSettings = new SipUriParser(_sipUri);
+            var uriParser = new SipUriParser(_sipUri);
             foreach (string extension in extensions)
             {
-                uriSettings.User = extension;
-                uriSettings.UserParameter = "phone";
-                string proxyDest = uriSettings.ToString();
+                uriParser.User = extension;
+                uriParser.UserParameter = "phone";
+                string proxyDest = uriParser.ToString();
                 log.Info($"Setting proxy destination '{proxyDest}' for user '{_sipUri}'");
                 proxyDestinations.Add(proxyDest);
             }

@@ -117,7 +117,7 @@ namespace TorroVo.ProxyPlatform
             {
                 LyncUserBase fromUser;
                 _lyncPlatform.TryResolveLyncUser(fromUri, out fromUser);
-                LyncUser fromHaUser = fromUser as LyncUser;
+                LyncUser fromLocalUser = fromUser as LyncUser;
 
                 var frontCallSettings = new BackToBackCallSettings(e.Call);
                 BackToBackCallSettings backCallSettings;
@@ -150,15 +150,15 @@ namespace TorroVo.ProxyPlatform
                     }
 
                     string sipUri = fromUser != null ? fromUser.SipUri : TranslateAnonymousCallerSipUri(fromUri);
-                    string phoneNumber = fromHaUser?.UserEndpoint.OwnerPhoneUri;
-                    string displayName = fromHaUser != null ? fromHaUser.UserEndpoint.OwnerDisplayName : e.RequestData.FromHeader.DisplayName;
+                    string phoneNumber = fromLocalUser?.UserEndpoint.OwnerPhoneUri;
+                    string displayName = fromLocalUser != null ? fromLocalUser.UserEndpoint.OwnerDisplayName : e.RequestData.FromHeader.DisplayName;
 
                     // Construct the final call to Lync
                     AudioVideoCall toExchangeCall;
-                    if (fromHaUser != null && AppConfig.Instance.SystemConfig.useOutcallUserEndpoint)
+                    if (fromLocalUser != null && AppConfig.Instance.SystemConfig.useOutcallUserEndpoint)
                     {
                         // Use user endpoint
-                        toExchangeCall = new AudioVideoCall(new Conversation(fromHaUser.UserEndpoint));
+                        toExchangeCall = new AudioVideoCall(new Conversation(fromLocalUser.UserEndpoint));
                         log.Info("Using UserEndpoint for outgoing call");
                     }
                     else
@@ -185,9 +185,9 @@ namespace TorroVo.ProxyPlatform
                 {
                     // CallToBeReplaced
 
-                    if (fromHaUser != null)
+                    if (fromLocalUser != null)
                     {
-                        log.Info("Received incoming call with CallToBeReplaced from user '" + fromHaUser.SipUri + "'");
+                        log.Info("Received incoming call with CallToBeReplaced from user '" + fromLocalUser.SipUri + "'");
                     }
                     else
                     {
@@ -203,9 +203,9 @@ namespace TorroVo.ProxyPlatform
 
                     if (toExchangeCall.Conversation.Endpoint is ApplicationEndpoint)
                     {
-                        if (fromHaUser != null)
+                        if (fromLocalUser != null)
                         {
-                            toExchangeCall.Conversation.Impersonate(fromHaUser.UserEndpoint.OwnerUri, fromHaUser.UserEndpoint.OwnerPhoneUri, fromHaUser.UserEndpoint.OwnerDisplayName);
+                            toExchangeCall.Conversation.Impersonate(fromLocalUser.UserEndpoint.OwnerUri, fromLocalUser.UserEndpoint.OwnerPhoneUri, fromLocalUser.UserEndpoint.OwnerDisplayName);
                         }
                         else
                         {
@@ -301,10 +301,10 @@ namespace TorroVo.ProxyPlatform
                 if (fromUser.IslocalUser)
                 {
                     // Handle normally
-                    var haUser = (LyncUser) fromUser;
-                    haUser.UserMwiCounters._proxySubscribeReceived++;
-                    var proxyMwiSessionHandler = new ProxyMwiSessionHandler(haUser, e);
-                    haUser.TrackProxyMwiSession(proxyMwiSessionHandler);
+                    var localUser = (LyncUser) fromUser;
+                    localUser.UserMwiCounters._proxySubscribeReceived++;
+                    var proxyMwiSessionHandler = new ProxyMwiSessionHandler(localUser, e);
+                    localUser.TrackProxyMwiSession(proxyMwiSessionHandler);
                     proxyMwiSessionHandler.Start();
                 }
                 else

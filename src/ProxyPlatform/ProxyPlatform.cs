@@ -77,7 +77,7 @@ namespace TorroVo.ProxyPlatform
 
         private void StartProxyHaManager()
         {
-            var resultGet = new OutboundProxiesDto
+            var outboundProxies = new OutboundProxiesDto
             {
                 PrimaryProxyHost = AppConfig.Instance.SystemConfig.outboundHost,
                 PrimaryProxyPort = AppConfig.Instance.SystemConfig.outboundPort,
@@ -89,9 +89,9 @@ namespace TorroVo.ProxyPlatform
 
             // ValidateAndThrow raises a ValidationException for invalid settings, so the manager
             // never starts with a bad configuration.
-            new OutboundProxiesDtoValidator().ValidateAndThrow(resultGet);
+            new OutboundProxiesDtoValidator().ValidateAndThrow(outboundProxies);
 
-            _proxyHaManager.Start(resultGet);
+            _proxyHaManager.Start(outboundProxies);
         }
     }
 }
