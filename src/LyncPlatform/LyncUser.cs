@@ -194,10 +194,10 @@ namespace TorroVo.LyncPlatform
                     log.Info("New Exchange MWI: " + exchMwi);
                     _exchMwi = exchMwi;
 
-                    var e2 = ExchMwiReceived;
-                    if (e2 != null)
+                    var handler = ExchMwiReceived;
+                    if (handler != null)
                     {
-                        e2(this, new ExchMwiEventArgs(exchMwi));
+                        handler(this, new ExchMwiEventArgs(exchMwi));
                     }
                     else
                     {

@@ -47,7 +47,7 @@ namespace TorroVo.RestServer.Controllers
             AppConfig.Instance.SystemConfig.SetSingleSystemConfigData(SystemConfig.SyslogServerName, server);
             AppConfig.Instance.SystemConfig.SetSingleSystemConfigData(SystemConfig.SyslogPortName, port);
             AppConfig.Instance.Save();
-            TorroVo.Util.NlogUtils.ConfigureSyslogTarget();
+            NlogUtils.ConfigureSyslogTarget();
         }
 
         [Route("restoreDefaults")]
