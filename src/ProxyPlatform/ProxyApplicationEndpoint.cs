@@ -311,7 +311,7 @@ namespace TorroVo.ProxyPlatform
                 {
                     try
                     {
-                        string ownerProxyAddress = (string) ((RemoteHaLyncUser) fromUser).HaEntry.ExtraData[LyncPlatform.LyncPlatform.HaProxyAddressPropName];
+                        string ownerProxyAddress = ((RemoteHaLyncUser) fromUser).GetUserOwnerRedirectUri();
 
                         // Redirect to owner contact URI
                         log.Info($"Sending MWI subscribe redirect from user '{cleanFromUri}' to HA owner '{ownerProxyAddress}'");
